@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+
+namespace BustaPaga;
+
+// Classe minima per la configurazione standard dell'applicazione.
+internal static class ApplicationConfiguration
+{
+    public static void Initialize()
+    {
+        // These calls follow the standard Windows Forms order and apply to every window the
+        // process opens afterwards.
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.SetHighDpiMode(HighDpiMode.SystemAware);
+    }
+}
