@@ -11,6 +11,8 @@ internal static class ApplicationConfiguration
         // process opens afterwards.
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
+#if NET
         Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
     }
 }
