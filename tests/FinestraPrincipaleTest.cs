@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Linq;
-using BustaPaga;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Xunit;
