@@ -83,8 +83,11 @@ public class FinestraPrincipale : Form
                 if (flusso == null) return "";
                 using (var lettore = new StreamReader(flusso))
                 {
-                    var json = JsonDocument.Parse(lettore.ReadToEnd()).RootElement;
-                    return json.GetProperty("versione").GetString() ?? "";
+                    using (var documento = JsonDocument.Parse(lettore.ReadToEnd()))
+                    {
+                        var json = documento.RootElement;
+                        return json.GetProperty("versione").GetString() ?? "";
+                    }
                 }
             }
         }
