@@ -85,8 +85,7 @@ public class FinestraPrincipale : Form
                 {
                     using (var documento = JsonDocument.Parse(lettore.ReadToEnd()))
                     {
-                        var json = documento.RootElement;
-                        return json.GetProperty("versione").GetString() ?? "";
+                        return documento.RootElement.GetProperty("versione").GetString() ?? "";
                     }
                 }
             }
