@@ -123,7 +123,7 @@ public class FinestraPrincipale : Form
             // The filter must be registered before Navigate below, so that the first request for
             // the start page is already answered from embedded resources.
             glowebview.CoreWebView2.AddWebResourceRequestedFilter(
-                "https://bustapaga.app/*",
+                $"https://{glonomehost}/*",
                 CoreWebView2WebResourceContext.All);
             glowebview.CoreWebView2.WebResourceRequested += gestiscirichiestarisorsafnz;
 
